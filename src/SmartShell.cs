@@ -26,7 +26,7 @@ namespace SmartShell
 		private static readonly string RegistryValueServer = "smartShellServer";
 
 		private static readonly String RegistryValueSmartShellFiles = "smartShellFiles"; // the variable represents a relative path and filename. Paths are separated by RegistryFileSplitterSymbol
-		private const char RegistryFileSplitterSymbol = '/';
+		private const char RegistryFileSplitterSymbol = '|';
 
 		/// <summary>
 		/// The application's main window. A splash screen is displayed during the upgrade process.

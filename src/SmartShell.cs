@@ -88,7 +88,10 @@ namespace SmartShell
 			// the updater thread is still running, because the user manually closed
 			// the progress bar while the updater was still working. 
 			// => we need to kill the thread and close the application.
-			_updaterThread.Abort();
+			// Application.Exit raises Closing too: once when called below, and on the updater thread when it is done.
+			_mainForm.Closing -= new CancelEventHandler(_mainForm_Closing);
+			if ( Thread.CurrentThread != _updaterThread )
+				_updaterThread.Abort();
 			Application.Exit();
 		}
 		
@@ -110,6 +113,10 @@ namespace SmartShell
 			}
 			catch ( Exception ex)
 			{
+				// Under Mono, an abort during a web request arrives as a WebException: leave as above.
+				if ( ( Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested ) != 0 )
+					return;
+
 				// Oups, an error with the application update. Just inform the client.	
 				// he may have to call support for installing a new release.
 				MessageBox.Show( "Error occured during loading the application :\n" + ex.Message +

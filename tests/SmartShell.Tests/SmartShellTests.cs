@@ -78,7 +78,7 @@ namespace SmartShell.Tests
 			string server = "http://127.0.0.1:" + port + "/PeerOrganizer";
 			_server = Process.Start( new ProcessStartInfo( "mono", String.Format( "\"{0}\" {1}/ \"{2}\" PeerOrganizer.exe {3}",
 				Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "SmartShellServer.exe"), server, publishedFolder, arguments)) { UseShellExecute = false });
-			for ( int i=0; i<100 ; i++ )
+			for ( int i=0; i<100 ; i++ ) // wait for any answer, an error too: the server listens
 				try
 				{
 					WebRequest.Create( server + "/").GetResponse().Close();
@@ -107,6 +107,7 @@ namespace SmartShell.Tests
 				{
 					foreach ( Form form in Application.OpenForms)
 					{
+						// Mono's message box keeps its text in msgbox_text
 						FieldInfo text = form.GetType().GetField( "msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 						if ( text != null && form.Visible && form.DialogResult == DialogResult.None)
 						{

@@ -11,7 +11,7 @@ server=http://127.0.0.1:8080/PeerOrganizer
 try=/tmp/SmartShell
 published=${PUBLISHED:-$try/published}
 if [ -z "$PUBLISHED" ]; then
-	mkdir -p "$published" "$try/install"
+	mkdir -p "$published"
 	cp stubs/PeerOrganizer/bin/Debug/net48/PeerOrganizer.exe "$published"
 	date > "$published/data.txt"
 fi

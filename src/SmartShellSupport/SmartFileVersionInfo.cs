@@ -37,9 +37,11 @@ namespace SmartShellSupport
 			{
 				infos[i] = new SmartFileVersionInfo();
 				infos[i].FileName = Path.GetFileName( fileNames[i]);
-				infos[i].FileSize = new FileInfo( fileNames[i]).Length;
 				using ( FileStream stream = File.OpenRead( fileNames[i]))
+				{
+					infos[i].FileSize = stream.Length;
 					infos[i].FileHash = Convert.ToBase64String( MD5.Create().ComputeHash( stream));
+				}
 			}
 			return infos;
 		}

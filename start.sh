@@ -20,7 +20,8 @@ trap "kill $!" EXIT
 sleep 1 # let the server start listening
 csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_CURRENT_USER\SOFTWARE\Northwind Tools\PeerOrganizer\", \"smartShellServer\", \"$server\");"
 mkdir -p "$try/install"
+cp src/bin/Debug/net48/* "$try/install" # SmartShell updates the folder it is installed in
 cd "$try/install"
-mono "$OLDPWD/src/bin/Debug/net48/SmartShell.exe"
+mono SmartShell.exe
 sleep 1 # SmartShell has exited; give the application it started a moment
 ls -l "$try/install"

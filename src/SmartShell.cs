@@ -158,7 +158,9 @@ namespace SmartShell
 							File.Delete( fileName);
 						}
 						catch ( System.Exception )
-						{} // do not worry, if this does not work this time, we get a next chance at the next startup.
+						{
+							currentlyManagedFiles.Add( fileName); // do not worry, if this does not work this time, we get a next chance at the next startup.
+						}
 				}
 			
 				// save registry entry to contain the list of those files that are currently managed.
@@ -285,7 +287,7 @@ namespace SmartShell
 		///</summary>
 		static SmartShell() 
 		{
-			LocalPath = Directory.GetCurrentDirectory(); // Set the path in which SmartShell.exe is currently located
+			LocalPath = Path.GetDirectoryName( typeof( SmartShell).Assembly.Location); // Set the path in which SmartShell.exe is currently located
 			RegistryKeyValue = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Northwind Tools\PeerOrganizer\");
 		}
 	}

@@ -139,19 +139,22 @@ namespace SmartShell.Tests
 			File.WriteAllText( Path.Combine( install, "data.bin"), "old content");
 			File.WriteAllText( Path.Combine( install, "removed.bin"), "no longer published");
 			WriteRegistry( "smartShellFiles", install + "\\removed.bin|" + install + "\\data.bin|");
+			foreach ( string fileName in Directory.GetFiles( AppDomain.CurrentDomain.BaseDirectory, "S*.*"))
+				File.Copy( fileName, Path.Combine( install, Path.GetFileName( fileName))); // SmartShell.exe with what it loads
 			string server = StartServer( published, "");
 
-			ProcessStartInfo startInfo = new ProcessStartInfo( "mono", "\"" + Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "SmartShell.exe") + "\"");
+			// started as from a shortcut whose working folder is not the install folder
+			ProcessStartInfo startInfo = new ProcessStartInfo( "mono", "\"" + Path.Combine( install, "SmartShell.exe") + "\"");
 			startInfo.UseShellExecute = false;
-			startInfo.WorkingDirectory = install;
+			startInfo.WorkingDirectory = _folder;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			Assert.True( Process.Start( startInfo).WaitForExit( 60000));
-			WaitFor( Path.Combine( install, "PeerOrganizer.args"));
+			WaitFor( Path.Combine( _folder, "PeerOrganizer.args"));
 
 			Assert.Equal( "server content", File.ReadAllText( Path.Combine( install, "data.bin")));
 			Assert.True( File.Exists( Path.Combine( install, "PeerOrganizer.exe")));
 			Assert.False( File.Exists( Path.Combine( install, "removed.bin")));
-			Assert.Equal( "-run -server " + server, File.ReadAllText( Path.Combine( install, "PeerOrganizer.args")));
+			Assert.Equal( "-run -server " + server, File.ReadAllText( Path.Combine( _folder, "PeerOrganizer.args")));
 		}
 
 		[Fact]
